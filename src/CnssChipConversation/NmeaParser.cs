@@ -203,7 +203,7 @@ namespace CnssChipConversation
                 TalkerId: message.Groups["talker_id"].Value[0],
                 Mean: message.Groups["mean"].Value,
                 Args: message.Groups["args"].Value,
-                Sentence: message.Groups["sentence"].Value,
+                Sentence: message.Groups["line"].Value,
                 Properties: Parse(message.Groups["mean"].Value, message.Groups["args"].Value, message.Groups["talker_id"].Value[0])
                 );
         }

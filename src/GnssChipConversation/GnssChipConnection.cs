@@ -362,11 +362,11 @@ internal class GnssChipConnection : IGnssChipConnection, INotifyPropertyChanged
 
     /// <summary>
     /// During detection an error only means the probed type did not answer, so the next type is
-    /// tried and the error is not reported.
+    /// tried and the error is not reported. Once a type is found, errors are reported.
     /// </summary>
     private void _conversationProvider_OnErrorCaught(ErrorEventArgs error)
     {
-        if (CurrentConversation != null)
+        if (CurrentConversation != null && Conversation == null)
         {
             TryNextHardwareType();  // Пытаемся определить другое направление 
             return;

@@ -1,0 +1,10 @@
+namespace GnssChipConversation.Model;
+
+/// <summary>
+/// Timeout: no answer after every trial; Violation: the link failed while resending.
+/// </summary>
+internal enum ErrorEventType
+{
+    Timeout,
+    Violation,
+}
