@@ -56,6 +56,7 @@ internal class GnssChipTestConfigWrapper(
             // value.
             UpdateSettings(c => c.CoordFormat = value);
             OnPropertyChanged();
+            OnPropertyChanged(nameof(CoordFormat));
         }
     }
     /// <summary>

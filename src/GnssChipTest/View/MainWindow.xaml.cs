@@ -10,5 +10,9 @@ namespace GnssChipTest.View
     /// </summary>
     public partial class MainWindow : Window
     {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -175,7 +175,7 @@ namespace GnssChipTest.ViewModel
                 SelectedSentenceValues = SelectedSentence is { } sentence
                         && NmeaParser.ParseNmea(sentence) is { } parseResult
                         && parseResult.Properties is not null
-                        ? parseResult.Properties.ToDictionary(k => k.Key, v => v.Value?.ToString() ?? string.Empty)
+                        ? parseResult.Properties.ToDictionary(k => k.Key, v => (string)(v.Value?.ToString() ?? string.Empty))
                         : null;
             }
         }
