@@ -49,7 +49,7 @@ internal class CalculateEngine : INotifyPropertyChanged
     /// </summary>
     private static double s2mB(double phi, double lat) =>
         2
-        * (a * Math.Pow(1 - e, 2) / Math.Pow(1 - Math.Pow(e, 2) * Math.Pow(Math.Sin(phi), 2), 1.5))
+        * (a * (1 - Math.Pow(e, 2)) / Math.Pow(1 - Math.Pow(e, 2) * Math.Pow(Math.Sin(phi), 2), 1.5))
         * (Math.PI / 180 / 3600 / 2)
         * lat;
     /// <summary>
