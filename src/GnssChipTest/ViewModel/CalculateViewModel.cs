@@ -239,6 +239,19 @@ namespace GnssChipTest.ViewModel
                 SpeedInterResults = string.Empty;
                 SpeedResults = string.Empty;
             })), _ => IsReady || !IsRunning);
+
+            // The reference takes the receiver's current values, or those of the first collected
+            // item; its PropertyChanged above writes them into the config.
+            CopyRealToTrueCommand = new RelayCommand(_ => CalculateItemTrue.SetValues(
+                _mainViewModel.UnitState.Latitude,
+                _mainViewModel.UnitState.Longitude,
+                _mainViewModel.UnitState.Altitude,
+                _mainViewModel.UnitState.Speed));
+            PopulateFirstTrueCommand = new RelayCommand(_ => CalculateItemTrue.SetValues(
+                CalculateItems[0].Latitude,
+                CalculateItems[0].Longitude,
+                CalculateItems[0].Altitude,
+                CalculateItems[0].Speed), _ => CalculateItems.Count > 0);
         }
 
         #endregion
