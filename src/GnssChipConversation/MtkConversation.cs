@@ -3,6 +3,7 @@ using GnssChipConversation.Interfaces;
 using GnssChipConversation.Model;
 using GnssChipTest.Misc;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
@@ -21,11 +22,13 @@ internal class MtkConversation : IGnssChipConversation
     private const string AckSuccess = "3";
 
     /// <summary>
-    /// The PMTK314 period fields by position; the other fields are always 0.
+    /// The positions of the PMTK314 period fields; the other fields are always 0.
     /// </summary>
-    private static readonly string[] SentenceFields = { "GLL", "RMC", "VTG", "GGA", "GSA", "GSV" };
+    private static readonly Dictionary<string, int> SentenceFields = new()
+    {
+        { "GLL", 0 }, { "RMC", 1 }, { "VTG", 2 }, { "GGA", 3 }, { "GSA", 4 }, { "GSV", 5 }, { "ZDA", 17 },
+    };
     private const int SentenceFieldsCount = 19;
-    private const int ZdaField = 17;
 
     /// <summary>
     /// The PMTK353 system fields by position; the last two are always 0.
@@ -78,8 +81,7 @@ internal class MtkConversation : IGnssChipConversation
         var periods = Enumerable.Repeat("0", SentenceFieldsCount).ToArray();
         foreach (var pair in sentences.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => s.Split(':')))
         {
-            var ix = pair[0] == "ZDA" ? ZdaField : Array.IndexOf(SentenceFields, pair[0]);
-            if (ix >= 0)
+            if (SentenceFields.TryGetValue(pair[0], out var ix))
                 periods[ix] = pair[1];
         }
         _source.SendSentence($"PMTK314,{string.Join(',', periods)}", AckAnswer(314));
