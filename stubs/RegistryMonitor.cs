@@ -59,7 +59,8 @@ internal class RegistryMonitor
     /// </summary>
     private string ReadValues()
     {
-        using var key = RegistryKey.OpenBaseKey(_hive, RegistryView.Default).OpenSubKey(_key);
+        using var hive = RegistryKey.OpenBaseKey(_hive, RegistryView.Default);
+        using var key = hive.OpenSubKey(_key);
         if (key is null || !RegChangeNotifyFilter.HasFlag(RegChangeNotifyFilter.Value))
             return string.Empty;
         return string.Join("\n", key.GetValueNames().Select(n => $"{n}={key.GetValue(n)}"));
