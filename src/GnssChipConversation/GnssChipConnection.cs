@@ -160,6 +160,7 @@ internal class GnssChipConnection : IGnssChipConnection, INotifyPropertyChanged
     /// </summary>
     private void _channel_OnConnectionChanged(object sender, bool connected)
     {
+        Connected = connected;
         _state.Reset();
         _terminal?.Clear();
     }

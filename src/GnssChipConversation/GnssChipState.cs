@@ -162,9 +162,9 @@ internal class GnssChipState : INotifyPropertyChanged
             if (value != null && _time != null && value != _time && ActualityTime != null && Actuality == false)
                 ActualityTime += _second;
             PropertyChanged.ChangeAndNotify(ref _time, value, () => DateTime);
-            // Time is derived from _time, so its listeners are notified here as well; Date gets no
-            // notification of its own.
+            // Time and Date are derived from _time, so their listeners are notified here as well.
             OnPropertyChanged(nameof(Time));
+            OnPropertyChanged(nameof(Date));
         }
     }
 
@@ -193,13 +193,13 @@ internal class GnssChipState : INotifyPropertyChanged
 
     internal void Reset()
     {
-        // HardwareType is a non-nullable string, so it is cleared by hand; the loop only clears
-        // writable Nullable<T> properties.
+        // HardwareType is a non-nullable string, so it is cleared by hand; the loop clears the
+        // other writable strings and Nullable<T> properties.
         HardwareType = string.Empty;
         // Time, Date and DateTime are all cleared through their setters, which also fires their
         // notifications.
         foreach (var property in GetType().GetProperties()
-                    .Where(p => p.CanWrite && Nullable.GetUnderlyingType(p.PropertyType) != null &&
+                    .Where(p => p.CanWrite && (Nullable.GetUnderlyingType(p.PropertyType) != null || p.PropertyType == typeof(string)) &&
                                 p.Name != nameof(HardwareType)))
             property.SetValue(this, null);
     }

@@ -141,12 +141,15 @@ namespace GnssChipConversation
             _isLocked = false;
         }
 
+        /// <summary>
+        /// Runs on the port's event thread, where an exception would end the process: a port
+        /// closed meanwhile is left alone, and a failed read, as of an unplugged device, closes the
+        /// port as a serial error does.
+        /// </summary>
         private void _port_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            if (_port is null)
-                throw new SerialChannelException(Resources.ReceiveError + ": " + Resources.PortNotInitializedCause);
-            if (_buffer is null)
-                throw new SerialChannelException(Resources.ReceiveError + ": " + Resources.BufferNotInitializedCause);
+            if (_port is null || _buffer is null)
+                return;
 
             try
             {
@@ -155,9 +158,16 @@ namespace GnssChipConversation
                 // is left to subscribers.
                 DataReceived?.Invoke(this, Encoding.GetEncoding("windows-1251").GetString(_buffer, 0, count));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw new SerialChannelException(Resources.ReceiveError, ex);
+                try
+                {
+                    Disconnect();
+                }
+                catch (SerialChannelException)
+                {
+                    // The device is gone and the port cannot be closed.
+                }
             }
         }
 

@@ -39,6 +39,12 @@ public class NmeaParserTests
         Assert.Equal(5u, state.SatellitesUsedGL);
         Assert.Null(state.SatellitesUsedGP);
         Assert.Equal(new TimeOnly(12, 35, 21), state.Time);
+
+        // A new connection starts from an empty state, the receiver's names included.
+        state.GpsChip = "MT3333";
+        state.Reset();
+        Assert.Null(state.GpsChip);
+        Assert.Null(state.Latitude);
     }
 
     [Fact]
