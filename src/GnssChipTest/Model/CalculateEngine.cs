@@ -37,7 +37,7 @@ internal class CalculateEngine : INotifyPropertyChanged
     // Local.
     private double Phi => _calculateItemTrue.Latitude.GetValueOrDefault() * Math.PI / 6_000_000.0 / 180;
     // Static.
-    private static double ttm2s(uint ttm) => ttm * 6 / 1000.0;
+    private static double ttm2s(uint ttm) => ttm * 6L / 1000.0;
     /// <summary>
     /// Converts the same raw unit to degrees, e.g. 330,000,000 → 55°.
     /// </summary>

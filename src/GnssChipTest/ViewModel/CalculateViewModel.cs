@@ -44,10 +44,10 @@ namespace GnssChipTest.ViewModel
         public int CalculateItemsCount => CalculateItems.Count;
 
         /// <summary>
-        /// Equality, not greater-or-equal: if the count ever passes the depth, IsReady stays false.
-        /// With no config the right side is null, so it is never true.
+        /// Greater-or-equal, so a depth lowered below the count also ends the collection. With no
+        /// config the right side is null, so it is never true.
         /// </summary>
-        public bool IsReady => CalculateItemsCount == ConfigWrapper?.CalculateDepth;
+        public bool IsReady => CalculateItemsCount >= ConfigWrapper?.CalculateDepth;
 
         /// <summary>
         /// Speed results are nullable, so HasResults has to check all three strings rather than
@@ -61,7 +61,12 @@ namespace GnssChipTest.ViewModel
         public bool IsRunning
         {
             get => _isRunning;
-            set => PropertyChanged.ChangeAndNotify(ref _isRunning, value, () => IsRunning);
+            set
+            {
+                PropertyChanged.ChangeAndNotify(ref _isRunning, value, () => IsRunning);
+                // InfoMessage depends on IsRunning, so it is raised as well.
+                OnPropertyChanged(nameof(InfoMessage));
+            }
         }
 
         private string _latitudeInterResults = string.Empty;

@@ -21,6 +21,11 @@ namespace GnssChipTest.ViewModel
 
         private readonly MainWindowViewModel _mainViewModel;
 
+        /// <summary>
+        /// Stands for a command while there is no conversation: it never executes.
+        /// </summary>
+        private static readonly ICommand DisabledCommand = new RelayCommand(_ => { }, _ => false);
+
         #endregion
 
         #region Properties
@@ -233,13 +238,14 @@ namespace GnssChipTest.ViewModel
                 return;
             }
             // Привязка команд к текущей конверсации
-            HotResetCommand = _mainViewModel.GnssChipConnection.Conversation?.HotResetCommand;
-            WarmResetCommand = _mainViewModel.GnssChipConnection.Conversation?.WarmResetCommand;
-            ColdResetCommand = _mainViewModel.GnssChipConnection.Conversation?.ColdResetCommand;
-            FullResetCommand = _mainViewModel.GnssChipConnection.Conversation?.FullResetCommand;
-            SetBaudRateCommand = _mainViewModel.GnssChipConnection.Conversation?.SetBaudRateCommand;
-            SetSentencesCommand = _mainViewModel.GnssChipConnection.Conversation?.SetSentencesCommand;
-            SetSystemsCommand = _mainViewModel.GnssChipConnection.Conversation?.SetSystemsCommand;
+            // Without a conversation the commands are disabled again.
+            HotResetCommand = _mainViewModel.GnssChipConnection.Conversation?.HotResetCommand ?? DisabledCommand;
+            WarmResetCommand = _mainViewModel.GnssChipConnection.Conversation?.WarmResetCommand ?? DisabledCommand;
+            ColdResetCommand = _mainViewModel.GnssChipConnection.Conversation?.ColdResetCommand ?? DisabledCommand;
+            FullResetCommand = _mainViewModel.GnssChipConnection.Conversation?.FullResetCommand ?? DisabledCommand;
+            SetBaudRateCommand = _mainViewModel.GnssChipConnection.Conversation?.SetBaudRateCommand ?? DisabledCommand;
+            SetSentencesCommand = _mainViewModel.GnssChipConnection.Conversation?.SetSentencesCommand ?? DisabledCommand;
+            SetSystemsCommand = _mainViewModel.GnssChipConnection.Conversation?.SetSystemsCommand ?? DisabledCommand;
         }
 
         #endregion

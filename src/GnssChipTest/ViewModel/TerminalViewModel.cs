@@ -145,8 +145,13 @@ namespace GnssChipTest.ViewModel
                 }
 
                 // Вложим сохранённое в буфер в основной список и сбросим буфер
-                Lines.InsertRange(0, _linesBuffer);
+                // The list keeps its cap of 1000 lines, as in LogLine.
+                Lines.InsertRange(0, _linesBuffer.Take(1000));
                 _linesBuffer.Clear();
+                while (Lines.Count > 1000)
+                {
+                    Lines.RemoveAt(1000);
+                }
             }
         }
 
