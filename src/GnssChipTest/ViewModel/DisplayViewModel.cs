@@ -42,7 +42,7 @@ namespace GnssChipTest.ViewModel
         /// Until a conversation exists each command is a no-op that can never execute, so bound
         /// buttons stay disabled.
         /// </summary>
-        private ICommand _hotResetCommand = new RelayCommand(_ => { }, _ => false);
+        private ICommand _hotResetCommand = DisabledCommand;
 
         public ICommand? WarmResetCommand
         {
@@ -52,7 +52,7 @@ namespace GnssChipTest.ViewModel
                 PropertyChanged.ChangeAndNotify(ref _warmResetCommand, value, () => WarmResetCommand);
             }
         }
-        private ICommand _warmResetCommand = new RelayCommand(_ => { }, _ => false);
+        private ICommand _warmResetCommand = DisabledCommand;
 
         public ICommand? ColdResetCommand
         {
@@ -62,7 +62,7 @@ namespace GnssChipTest.ViewModel
                 PropertyChanged.ChangeAndNotify(ref _coldResetCommand, value, () => ColdResetCommand);
             }
         }
-        private ICommand _coldResetCommand = new RelayCommand(_ => { }, _ => false);
+        private ICommand _coldResetCommand = DisabledCommand;
 
         public ICommand? FullResetCommand
         {
@@ -72,7 +72,7 @@ namespace GnssChipTest.ViewModel
                 PropertyChanged.ChangeAndNotify(ref _fullResetCommand, value, () => FullResetCommand);
             }
         }
-        private ICommand _fullResetCommand = new RelayCommand(_ => { }, _ => false);
+        private ICommand _fullResetCommand = DisabledCommand;
 
         public ICommand? SetBaudRateCommand
         {
@@ -82,7 +82,7 @@ namespace GnssChipTest.ViewModel
                 PropertyChanged.ChangeAndNotify(ref _setBaudRateCommand, value, () => SetBaudRateCommand);
             }
         }
-        private ICommand _setBaudRateCommand = new RelayCommand(_ => { }, _ => false);
+        private ICommand _setBaudRateCommand = DisabledCommand;
 
         public ICommand? SetSentencesCommand
         {
@@ -92,7 +92,7 @@ namespace GnssChipTest.ViewModel
                 PropertyChanged.ChangeAndNotify(ref _setSentencesCommand, value, () => SetSentencesCommand);
             }
         }
-        private ICommand _setSentencesCommand = new RelayCommand(_ => { }, _ => false);
+        private ICommand _setSentencesCommand = DisabledCommand;
 
         public ICommand? SetSystemsCommand
         {
@@ -102,7 +102,7 @@ namespace GnssChipTest.ViewModel
                 PropertyChanged.ChangeAndNotify(ref _setSystemsCommand, value, () => SetSystemsCommand);
             }
         }
-        private ICommand _setSystemsCommand = new RelayCommand(_ => { }, _ => false);
+        private ICommand _setSystemsCommand = DisabledCommand;
 
         private string? _selectedSpeed;
         public string? SelectedSpeed
