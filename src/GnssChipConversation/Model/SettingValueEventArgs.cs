@@ -12,9 +12,7 @@ internal class SettingValueEventArgs : EventArgs
 
     public SettingValueEventArgs(string name, string value)
     {
-        string tempName = name;
-        string tempValue = value;
-        Name = tempName;
-        Value = tempValue;
+        Name = name;
+        Value = value;
     }
 }

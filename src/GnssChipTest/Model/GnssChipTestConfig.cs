@@ -63,7 +63,7 @@ internal class GnssChipTestConfigWrapper(
     /// Yields the format name only for an index within 0..Count-1. Null or out-of-range yields an
     /// empty string, which the indexer reports as a validation error.
     /// </summary>
-    public string CoordFormat => CoordFormatIndex is { } i and > -1 and var iT && iT < CoordFormats.Count
+    public string CoordFormat => CoordFormatIndex is { } i and > -1 && i < CoordFormats.Count
         ? CoordFormats[i]
         : string.Empty;
     public bool? UseKmph {
