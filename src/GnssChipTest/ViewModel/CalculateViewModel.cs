@@ -174,13 +174,13 @@ namespace GnssChipTest.ViewModel
             {
                 // Config changes can come from any thread, while CalculateItems is bound to the
                 // UI.
-                ThreadExtensions.RunInUiThread(new Action(() =>
+                ThreadExtensions.RunInUiThread(() =>
                 {
                     foreach (var calculateItem in CalculateItems)
                     {
                         calculateItem.UpdateViews();
                     }
-                }));
+                });
             };
 
             // Заполняем эталонные значения из конфигурации
@@ -233,7 +233,7 @@ namespace GnssChipTest.ViewModel
 
             // Clearing is allowed once collection is full or paused, never while it is still
             // running.
-            ResetCommand = new RelayCommand(_ => ThreadExtensions.RunInUiThread(new Action(() =>
+            ResetCommand = new RelayCommand(_ => ThreadExtensions.RunInUiThread(() =>
             {
                 CalculateItems.Clear();
                 LatitudeInterResults = string.Empty;
@@ -243,7 +243,7 @@ namespace GnssChipTest.ViewModel
                 AltitudeResults = string.Empty;
                 SpeedInterResults = string.Empty;
                 SpeedResults = string.Empty;
-            })), _ => IsReady || !IsRunning);
+            }), _ => IsReady || !IsRunning);
 
             // The reference takes the receiver's current values, or those of the first collected
             // item; its PropertyChanged above writes them into the config.
@@ -272,10 +272,10 @@ namespace GnssChipTest.ViewModel
             if (e.ParseResult?.Properties?.TryGetValue("Time", out object? timeVal) != true || timeVal is not TimeOnly time)
                 return;
 
-            ThreadExtensions.RunInUiThread(new Action(() =>
+            ThreadExtensions.RunInUiThread(() =>
             {
                 SetCalculateItemValues(time, e.ParseResult?.Properties);
-            }));
+            });
         }
 
         #endregion
