@@ -15,12 +15,12 @@ namespace GnssChipConversation
         public List<Regex> Answers { get; } = new();
         #endregion // Properties
 
-        #region Methdos
+        #region Methods
         public SentenceContext(string sentence, params Regex[] answers)
         {
             Sentence = sentence;
             Answers.AddRange(answers);
         }
-        #endregion // Methdos
+        #endregion // Methods
     }
 }

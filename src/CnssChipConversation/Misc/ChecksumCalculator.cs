@@ -57,7 +57,7 @@ namespace CnssChipConversation.Misc
 
             foreach (var number in data)
             {
-                // The running sum is masked here, before line 58 stores it, so lrc gets the same
+                // The running sum is masked here, before "sum1 &= 0xFF" stores it, so lrc gets the same
                 // 8-bit value that sum1 keeps. For sum1 = 200 and the byte 100: 300 & 0xFF = 44 is
                 // added to lrc, which wraps mod 256, and sum1 becomes 44.
                 lrc += (byte)((sum1 += number) & 0xFF); // Add the running sum to the second checksum byte.

@@ -313,8 +313,8 @@ namespace GnssChipTest.ViewModel
             if (properties.TryGetValue("Altitude", out object? altitudeVal) && altitudeVal is double altitude)
                 calculateItem.Altitude = altitude;
 
-            if (properties.TryGetValue("Speed", out object? speedVal) && speedVal is float spead)
-                calculateItem.Speed = spead;
+            if (properties.TryGetValue("Speed", out object? speedVal) && speedVal is float speed)
+                calculateItem.Speed = speed;
 
             OnPropertyChanged(nameof(IsReady));
             // Collection stops itself once the depth is reached, so later seconds are not added.
